@@ -14,6 +14,15 @@ namespace GalmeZo.DatabaseServices
         private string _linetype;
         private bool _visible;
 
+        public Layer(string Name, int Color, int Linewidth, string Linetype, [MarshalAs(UnmanagedType.U1)] bool Visible)
+        {
+            _name = Name;
+            _color = Color;
+            _linewidth = Linewidth;
+            _linetype = Linetype;
+            _visible = Visible;
+        }
+
         public new int id
         {
             get

@@ -1,0 +1,151 @@
+using System.Runtime.CompilerServices;
+using System.Security;
+using b;
+using GalmeZo.Runtime;
+
+/// <summary>
+/// Module1's members that its other file uses: the start-up fields of the C++ runtime, its
+/// helpers (natives like the rest of the module, since no job reaches them), the status of the
+/// running .NET command and the two thread bodies that the CAD program starts.
+/// </summary>
+internal unsafe partial class Module1
+{
+	internal static bool afl;
+
+	internal static bool afo;
+
+	internal static bool afn;
+
+	internal static bool afs;
+
+	internal static int afp;
+
+	internal static ulong afz;
+
+	internal unsafe static delegate*<void>* aga;
+
+	internal unsafe static delegate*<void>* agb;
+
+	internal static ulong tc;
+
+	internal static int SEGM_COUNT;
+
+	internal static uint __native_dllmain_reason = uint.MaxValue;
+
+	internal static uint __native_vcclrit_reason = uint.MaxValue;
+
+	internal static __enative_startup_state __native_startup_state;
+
+	/// <summary>
+	/// 0 while a .NET command starts or runs; 98 holds a starting command back; 99 once the last
+	/// .NET command has finished.
+	/// </summary>
+	internal static int g_NetCommandStatus;
+
+	/// <summary>
+	/// Set while a .NET command runs, through SetNetCommandActive.
+	/// </summary>
+	internal static bool netCommandActive;
+
+	internal static void ConvToPolygonThread()
+	{
+		CommandManager.RunPluginMethod("ConvToPolygon");
+	}
+
+	internal static void CleanLineDuplicatesThread()
+	{
+		CommandManager.RunPluginMethod("CleanDuplicates");
+	}
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern void ail(std.bf* list);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern void ajq(std.tr1.bv* holder);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern void ajt(std.tr1.bx* holder);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern void akk(std.bs* storage);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern BcDbEdge* aku(BcDbEdge* edge, BcDbEdge* source);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern BcDbBoundary* akp(BcDbBoundary* boundary, BcDbBoundary* source);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern void aqb(std.bn* allocator, BcDbPatternDefLine* line, BcDbPatternDefLine* source);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern void anj(std.tr1.fu* holder);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern void ank(std.tr1.fv* holder);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern void anl(std.tr1.fw* holder);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern void anm(std.tr1.fx* holder);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal static extern bool atf();
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal static extern bool atg();
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal static extern void atj();
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern void atx(LanguageSupport* support);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal static extern void aua();
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal static extern void aun(object value);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal static extern object auo();
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal static extern void aup();
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal static extern void agn();
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal unsafe static extern int _atexit_m(delegate*<void> function);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal static extern void _app_exit_callback();
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	internal static extern void _exit_callback();
+}
