@@ -165,6 +165,7 @@ namespace BCUtils
         {
             PointD cp;
             double tVal = 1000.0;
+            double best = double.MaxValue;
 
             pOut.X = 0.0;
             pOut.Y = 0.0;
@@ -174,12 +175,13 @@ namespace BCUtils
             for (int i = 0; i < pts.Length - 1; i++)
             {
                 closestPointOnLine(p, pts[i], pts[i + 1], out cp, out tVal, 0.0);
-                if (tVal >= 0.0 && tVal <= 1.0)
+                double dist = Math.Abs(cp.X - p.X) + Math.Abs(cp.Y - p.Y);
+                if (tVal >= 0.0 && tVal <= 1.0 && dist < best)
                 {
                     pOut = cp;
                     t = tVal;
                     idx = i;
-                    return;
+                    best = dist;
                 }
             }
         }

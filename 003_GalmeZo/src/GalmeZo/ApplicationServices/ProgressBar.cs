@@ -12,6 +12,7 @@ namespace GalmeZo.ApplicationServices
 
         public static void Show(string caption)
         {
+            Console.WriteLine();
             Draw(0, caption, 0);
         }
 
@@ -27,6 +28,7 @@ namespace GalmeZo.ApplicationServices
 
         public static void Show2(string caption)
         {
+            Console.WriteLine();
             Draw(1, caption, 0);
         }
 
