@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using WW.Cad.Drawing;
 using WW.Cad.Model;
 using WW.Cad.Model.Tables;
 using WW.Math;
 using WW.Cad.IO;
-using WW.Cad.Base;
 using WW.Cad.Model.Entities;
-using WW.Cad.Drawing.GDI;
 
 using GalmeZo;
 using GalmeZo.Geometry;
