@@ -243,6 +243,10 @@ namespace ImageScrollControl
             Graphics g = Graphics.FromImage(tbmp);
             g.DrawImage(bbm, new Rectangle(0, 0, imgwid, imghei));
             g.Dispose();
+            // Mono's GDI+ cannot draw into a 24bpp bitmap over caller memory, so the pixels are
+            // also copied into bigbyte directly.
+            BitmapData pixels = new BitmapData { Width = imgwid, Height = imghei, Stride = stride, PixelFormat = PixelFormat.Format24bppRgb, Scan0 = pointer };
+            bbm.UnlockBits(bbm.LockBits(new Rectangle(0, 0, imgwid, imghei), ImageLockMode.ReadOnly | ImageLockMode.UserInputBuffer, PixelFormat.Format24bppRgb, pixels));
             bbm.Dispose();
 
             // Set before bufferpic is rebuilt; the scroll range is clamped at 0 for images shorter

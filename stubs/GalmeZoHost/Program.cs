@@ -122,9 +122,15 @@ namespace GalmeZoHost
                 }
                 UserControl1 gallery = new UserControl1();
                 window.Text = "Blocks";
-                window.ClientSize = gallery.Size;
+                window.ClientSize = new Size(gallery.Width + 1, gallery.Height);
                 window.Controls.Add(gallery);
-                window.Shown += (s, e) => gallery.SetImage(picture.GetHbitmap());
+                window.Shown += (s, e) =>
+                {
+                    gallery.SetImage(picture.GetHbitmap());
+                    // Mono's GDI+ draws nothing for a 24bpp picture shown at its own size, so the
+                    // gallery is made one pixel wider than its picture.
+                    gallery.Width++;
+                };
                 window.ShowDialog();
             }
         }
@@ -179,7 +185,7 @@ namespace GalmeZoHost
 
         /// <summary>
         /// A value as text: points as (x,y,z), lists in brackets, other objects by their
-        /// properties in braces.
+        /// properties in braces (an entity by its own, not those all entities share).
         /// </summary>
         private static string Format(object value)
         {
@@ -199,7 +205,8 @@ namespace GalmeZoHost
             {
                 return "[" + string.Join(" ", ((IEnumerable)value).Cast<object>().Select(Format)) + "]";
             }
-            string[] parts = value.GetType().GetProperties().Select(p => Format(p.GetValue(value, null))).ToArray();
+            BindingFlags own = BindingFlags.Public | BindingFlags.Instance | (value is Entity ? BindingFlags.DeclaredOnly : 0);
+            string[] parts = value.GetType().GetProperties(own).Select(p => Format(p.GetValue(value, null))).ToArray();
             return value is Point3d || value is Point2d || value is Vertex2d ? "(" + string.Join(",", parts) + ")" : "{" + string.Join(" ", parts) + "}";
         }
     }

@@ -130,32 +130,41 @@ namespace GalmeZo.Tests
         }
 
         /// <summary>
-        /// Waits for the window of this title and, on its thread, types the text into the box
-        /// labelled "File name:" and presses Enter there.
+        /// Starts a user who waits (10 s at most) for the first open window that fits and then
+        /// acts on it, on the window's own thread.
         /// </summary>
-        private static Thread AnswerFileDialog(string title, string text)
+        internal static Thread OnWindow(Func<Form, bool> fits, Action<Form> act)
         {
             Thread user = new Thread(() =>
             {
-                Form dialog = null;
-                while (dialog == null)
+                Form window = null;
+                for (int i = 0; window == null; i++)
                 {
+                    if (i == 200)
+                    {
+                        return;
+                    }
                     Thread.Sleep(50);
-                    dialog = System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(f => f.Text == title);
+                    window = System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(fits);
                 }
-                dialog.Invoke((Action)(() =>
-                {
-                    Control label = AllControls(dialog).First(c => c is Label && c.Text == "File name:");
-                    Control box = AllControls(dialog).Where(c => c.GetType() == typeof(ComboBox)).OrderBy(c => Math.Abs(c.Top - label.Top)).First();
-                    box.Focus();
-                    box.Text = text;
-                    Message enter = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
-                    box.PreProcessMessage(ref enter);
-                }));
+                window.Invoke((Action)(() => act(window)));
             });
             user.IsBackground = true;
             user.Start();
             return user;
+        }
+
+        /// <summary>
+        /// Types the text into the box labelled "File name:" and presses Enter there.
+        /// </summary>
+        private static void TypeFileName(Form dialog, string text)
+        {
+            Control label = AllControls(dialog).First(c => c is Label && c.Text == "File name:");
+            Control box = AllControls(dialog).Where(c => c.GetType() == typeof(ComboBox)).OrderBy(c => Math.Abs(c.Top - label.Top)).First();
+            box.Focus();
+            box.Text = text;
+            Message enter = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
+            box.PreProcessMessage(ref enter);
         }
 
         [Fact]
@@ -164,7 +173,7 @@ namespace GalmeZo.Tests
             Document doc = NewDrawing();
             string script = Path.Combine(Path.GetTempPath(), "read.scr");
             File.WriteAllLines(script, new[] { "READDWG", "   " + WriteDrawing() });
-            Thread user = AnswerFileDialog("Open script", script);
+            Thread user = OnWindow(f => f.Text == "Open script", dialog => TypeFileName(dialog, script));
 
             Assert.True(CommandManager.Execute("SCRIPT"));
             user.Join();

@@ -72,6 +72,7 @@ namespace SomeNamespace
             button1.TabIndex = 0;
             button1.Text = "showMsg";
             button1.UseVisualStyleBackColor = true;
+            button1.Click += new System.EventHandler(button1_Click);
             // 
             // WinForm
             // 
@@ -84,6 +85,11 @@ namespace SomeNamespace
             ResumeLayout(false);
         }
         #endregion
+
+        private void button1_Click(object sender, System.EventArgs e)
+        {
+            MessageBox.Show("Hello from the .NET dialog.", "WinForm");
+        }
 
         /// <summary>
         /// With disposing true, the base class is disposed even if releasing components throws.

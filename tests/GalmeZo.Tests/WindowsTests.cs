@@ -1,0 +1,98 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using GalmeZo.ApplicationServices;
+using GalmeZo.DatabaseServices;
+using GalmeZo.Geometry;
+using ImageScrollControl;
+using Xunit;
+
+namespace GalmeZo.Tests
+{
+    public class WindowsTests
+    {
+        private static void RunSta(Action body)
+        {
+            ExceptionDispatchInfo error = null;
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    body();
+                }
+                catch (Exception e)
+                {
+                    error = ExceptionDispatchInfo.Capture(e);
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null)
+            {
+                error.Throw();
+            }
+        }
+
+        private static void Raise(Control control, string handler, EventArgs args)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { args });
+        }
+
+        [Fact]
+        public void GalleryNamesTheBlockUnderTheMouseAndInsertsItOnDoubleClick()
+        {
+            Document doc = GalmeZoApiTests.NewDrawing();
+            foreach (string name in new[] { "A", "B", "C", "D", "E", "F", "G" })
+            {
+                doc.Database.AppendBlock(new Block(name, new Point3d()));
+            }
+            RunSta(() =>
+            {
+                UserControl1 gallery = new UserControl1();
+                using (Bitmap picture = new Bitmap(350, 140))
+                {
+                    gallery.SetImage(picture.GetHbitmap());
+                }
+                Control picbox = gallery.Controls.OfType<PictureBox>().Single();
+                Label label = gallery.Controls.OfType<Label>().Single();
+
+                Raise(picbox, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 10, 10, 0));
+                Assert.Equal("Name:  F", label.Text);
+                Raise(picbox, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 230, 10, 0));
+                Assert.Equal("Name:  ", label.Text);
+                Raise(picbox, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 150, 80, 0));
+                Assert.Equal("Name:  C", label.Text);
+                Raise(picbox, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 150, 80, 0));
+            });
+
+            Assert.Equal(new[] { "INSERT", "C" }, doc.Input);
+        }
+
+        [Fact]
+        public void WinFormsButtonShowsItsMessage()
+        {
+            string shown = null;
+            RunSta(() =>
+            {
+                using (SomeNamespace.WinForm form = new SomeNamespace.WinForm())
+                {
+                    form.Show();
+                    Thread closer = GalmeZoToolsTests.OnWindow(f => f != form && f.Visible, box =>
+                    {
+                        shown = box.Text;
+                        box.Close();
+                    });
+                    form.Controls.OfType<Button>().Single(b => b.Text == "showMsg").PerformClick();
+                    closer.Join();
+                }
+            });
+
+            Assert.Equal("WinForm", shown);
+        }
+    }
+}
