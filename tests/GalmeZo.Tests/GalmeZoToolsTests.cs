@@ -117,6 +117,27 @@ namespace GalmeZo.Tests
             Assert.Null(doc.Editor.ModelView);
         }
 
+        [Fact]
+        public void ReadDwgOfAFileItCannotReadSaysSoAndAddsNothing()
+        {
+            Document doc = NewDrawing();
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "not a drawing");
+            doc.SendStringToCmdLine(path);
+            bool told = false;
+            Thread user = OnWindow(f => f.Visible, box =>
+            {
+                told = true;
+                box.Close();
+            });
+
+            Assert.True(CommandManager.Execute("READDWG"));
+            user.Join();
+
+            Assert.True(told);
+            Assert.Empty(doc.Database.Linetypes);
+        }
+
         private static IEnumerable<Control> AllControls(Control parent)
         {
             foreach (Control c in parent.Controls)
