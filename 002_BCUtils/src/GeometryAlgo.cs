@@ -175,7 +175,7 @@ namespace BCUtils
             for (int i = 0; i < pts.Length - 1; i++)
             {
                 closestPointOnLine(p, pts[i], pts[i + 1], out cp, out tVal, 0.0);
-                double dist = Math.Abs(cp.X - p.X) + Math.Abs(cp.Y - p.Y);
+                double dist = (cp.X - p.X) * (cp.X - p.X) + (cp.Y - p.Y) * (cp.Y - p.Y);
                 if (tVal >= 0.0 && tVal <= 1.0 && dist < best)
                 {
                     pOut = cp;
