@@ -184,16 +184,17 @@ namespace GalmeZo.DatabaseServices
             }
             double cos = Math.Cos(blockRef.rotation), sin = Math.Sin(blockRef.rotation);
             double sx = blockRef.scaleX, sy = blockRef.scaleY;
+            double degrees = blockRef.rotation * 180.0 / Math.PI;
             Point3d basePt = block.BasePoint, insPt = blockRef.insertPoint;
+            Func<double, double, double[]> place = (x, y) =>
+            {
+                double dx = sx * (x - basePt.x), dy = sy * (y - basePt.y);
+                return new double[] { insPt.x + cos * dx - sin * dy, insPt.y + sin * dx + cos * dy };
+            };
             foreach (Entity source in block.Objects)
             {
                 Entity e = (Entity)Copy(source);
-                VisitPoints(e, (x, y) =>
-                {
-                    double dx = sx * (x - basePt.x), dy = sy * (y - basePt.y);
-                    return new double[] { insPt.x + cos * dx - sin * dy, insPt.y + sin * dx + cos * dy };
-                });
-                double degrees = blockRef.rotation * 180.0 / Math.PI;
+                VisitPoints(e, place);
                 if (e is Arc)
                 {
                     Arc arc = (Arc)e;
@@ -210,9 +211,9 @@ namespace GalmeZo.DatabaseServices
                     // The major axis end is relative to the centre: it turns and scales, but does
                     // not move.
                     Ellipse el = (Ellipse)e;
-                    double ax = sx * el.startPoint.x, ay = sy * el.startPoint.y;
-                    el.startPoint.x = cos * ax - sin * ay;
-                    el.startPoint.y = sin * ax + cos * ay;
+                    double[] origin = place(basePt.x, basePt.y), axisEnd = place(basePt.x + el.startPoint.x, basePt.y + el.startPoint.y);
+                    el.startPoint.x = axisEnd[0] - origin[0];
+                    el.startPoint.y = axisEnd[1] - origin[1];
                     el.radiusMajor *= Math.Abs(sx);
                     el.radiusMinor *= Math.Abs(sx);
                 }
