@@ -194,6 +194,8 @@ namespace GalmeZo.Tests
             Document doc = NewDrawing();
             string script = Path.Combine(Path.GetTempPath(), "read.scr");
             File.WriteAllLines(script, new[] { "READDWG", "   " + WriteDrawing() });
+            // Mono's dialog opens on the desktop folder and, where a new machine has none, first asks for an OK
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Path.GetTempPath());
             Thread user = OnWindow(f => f.Text == "Open script", dialog => TypeFileName(dialog, script));
 
             Assert.True(CommandManager.Execute("SCRIPT"));
