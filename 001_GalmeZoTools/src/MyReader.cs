@@ -115,7 +115,7 @@ namespace GalmeZoTools
             else if (entity.GetType() == typeof(WW.Cad.Model.Entities.DxfInsert))
             {
                 WW.Cad.Model.Entities.DxfInsert insert = (WW.Cad.Model.Entities.DxfInsert)entity;
-                GalmeZo.DatabaseServices.BlockRef insertWrite = new BlockRef( insert.Block.Name, ConvPt(insert.InsertionPoint), insert.ScaleFactor.X, insert.ScaleFactor.Y, insert.Rotation);
+                GalmeZo.DatabaseServices.BlockRef insertWrite = new BlockRef( insert.Block.Name, ConvPt(insert.InsertionPoint), insert.ScaleFactor.X, insert.ScaleFactor.Y, insert.Rotation * 180.0 / System.Math.PI);
                 entityToRead = insertWrite;
             }
             else if (entity.GetType() == typeof(WW.Cad.Model.Entities.DxfPoint))
@@ -182,9 +182,7 @@ namespace GalmeZoTools
                 List<GalmeZo.Geometry.Point3d> verticesWrite = new List<GalmeZo.Geometry.Point3d>(count);
                 foreach (WW.Cad.Model.Entities.DxfVertex3D v in poly3d.Vertices.ToArray() )
                 {
-                    // Each vertex is written with Z set to 0, so only X and Y reach the
-                    // Polyline3D.
-                    verticesWrite.Add(new GalmeZo.Geometry.Point3d(v.X, v.Y, 0));
+                    verticesWrite.Add(new GalmeZo.Geometry.Point3d(v.X, v.Y, v.Z));
                 }
                 GalmeZo.DatabaseServices.Polyline3D poly3dWrite = new Polyline3D(verticesWrite);
                 entityToRead = poly3dWrite;

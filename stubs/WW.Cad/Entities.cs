@@ -130,6 +130,7 @@ namespace WW.Cad.Model.Entities
     {
         public double X;
         public double Y;
+        public double Z;
     }
 
     public class DxfPolyline3D : DxfEntity

@@ -171,7 +171,7 @@ namespace GalmeZo.Tests
             square.AddObject(new Line(P(3, 1), P(3, 3)));
             square.AddObject(Pline(false, 3, 3, 1, 3, 1, 1));
             db.AppendBlock(square);
-            db.AppendEntity(new BlockRef("SQ", P(100, 50), 2, 2, Math.PI / 2));
+            db.AppendEntity(new BlockRef("SQ", P(100, 50), 2, 2, 90));
             db.AppendEntity(new Spline(2, new List<Point3d>(), new List<Point3d> { P(0, 0), P(5, 10), P(10, 0) }, new List<double> { 0, 0, 0, 1, 1, 1 }));
             db.AppendEntity(new Line(P(10, 0), P(0, 0)));
 

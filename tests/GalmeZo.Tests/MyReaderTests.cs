@@ -51,8 +51,8 @@ namespace GalmeZo.Tests
             MText mtext = (MText)MyReader.ReadEntity(new DxfMText { InsertionPoint = P(3, 3), Text = "B", Height = 1, AttachmentPoint = AttachmentPoint.BottomCenter });
             Assert.Equal(new object[] { "B", (short)8, "3,3,0" }, new object[] { mtext.text, mtext.alignment, Xy(mtext.insertPoint) });
 
-            BlockRef insert = (BlockRef)MyReader.ReadEntity(new DxfInsert { Block = new DxfBlock { Name = "Door" }, InsertionPoint = P(2, 3), ScaleFactor = new WW.Math.Vector3D { X = 2, Y = 3 }, Rotation = 0.5 });
-            Assert.Equal(new object[] { "Door", 2.0, 3.0, 0.5 }, new object[] { insert.blockName, insert.scaleX, insert.scaleY, insert.rotation });
+            BlockRef insert = (BlockRef)MyReader.ReadEntity(new DxfInsert { Block = new DxfBlock { Name = "Door" }, InsertionPoint = P(2, 3), ScaleFactor = new WW.Math.Vector3D { X = 2, Y = 3 }, Rotation = Math.PI / 2 });
+            Assert.Equal(new object[] { "Door", 2.0, 3.0, 90.0 }, new object[] { insert.blockName, insert.scaleX, insert.scaleY, insert.rotation });
 
             Assert.Equal("9,8,7", Xy(((GalmeZo.DatabaseServices.Point)MyReader.ReadEntity(new DxfPoint { Position = P(9, 8, 7) })).vertex));
             Assert.Equal(4, ((Circle)MyReader.ReadEntity(new DxfCircle { Center = P(0, 0), Radius = 4 })).radius);
@@ -77,8 +77,8 @@ namespace GalmeZo.Tests
             Assert.False(pl2.closed);
 
             DxfPolyline3D p3 = new DxfPolyline3D();
-            p3.Vertices.Add(new DxfVertex3D { X = 5, Y = 6 });
-            Assert.Equal("5,6,0", Xy(((Polyline3D)MyReader.ReadEntity(p3)).points.Single()));
+            p3.Vertices.Add(new DxfVertex3D { X = 5, Y = 6, Z = 7 });
+            Assert.Equal("5,6,7", Xy(((Polyline3D)MyReader.ReadEntity(p3)).points.Single()));
 
             DxfSpline spline = new DxfSpline { Degree = 2 };
             spline.ControlPoints.AddRange(new[] { P(0, 0, 5), P(1, 1, 5), P(2, 0, 5) });

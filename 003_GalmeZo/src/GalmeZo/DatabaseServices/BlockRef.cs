@@ -3,7 +3,7 @@ using GalmeZo.Geometry;
 namespace GalmeZo.DatabaseServices
 {
     /// <summary>
-    /// A reference to a block definition by name. Rotation is in radians, as the reader passes it.
+    /// A reference to a block definition by name. Rotation is in degrees, as for the other entities.
     /// </summary>
     public class BlockRef : Entity
     {

@@ -172,7 +172,7 @@ namespace GalmeZo.DatabaseServices
         /// <summary>
         /// Copies of the referenced block's entities placed by the reference: each point p goes to
         /// insertPoint + rotate(rotation, (scaleX * (p.x - base.x), scaleY * (p.y - base.y))), with
-        /// the rotation in radians. An unknown block gives an empty list.
+        /// the rotation in degrees. An unknown block gives an empty list.
         /// </summary>
         public List<Entity> GetBlockRefEntities(BlockRef blockRef)
         {
@@ -182,9 +182,10 @@ namespace GalmeZo.DatabaseServices
             {
                 return placed;
             }
-            double cos = Math.Cos(blockRef.rotation), sin = Math.Sin(blockRef.rotation);
+            double radians = blockRef.rotation * Math.PI / 180.0;
+            double cos = Math.Cos(radians), sin = Math.Sin(radians);
             double sx = blockRef.scaleX, sy = blockRef.scaleY;
-            double degrees = blockRef.rotation * 180.0 / Math.PI;
+            double degrees = blockRef.rotation;
             Point3d basePt = block.BasePoint, insPt = blockRef.insertPoint;
             Func<double, double, double[]> place = (x, y) =>
             {
