@@ -475,9 +475,9 @@ namespace BCUtils
         }
 
         /// <summary>
-        /// Standard parametric test for two segments. t belongs to p0→p1 and s to p2→p3, and both
-        /// may exceed [0,1] by prec. Parallel segments give a zero denominator, so s and t become
-        /// infinite or NaN and the test fails.
+        /// Standard parametric test for two segments. t belongs to p0→p1 and s to p2→p3, and each
+        /// may run past its segment's ends by the distance prec. Parallel segments give a zero
+        /// denominator, so s and t become infinite or NaN and the test fails.
         /// </summary>
         protected bool getLineToLineIntersection(Point3d p0, Point3d p1, Point3d p2, Point3d p3, ref double t, ref Vertex2d pOut, double prec)
         {
@@ -494,7 +494,9 @@ namespace BCUtils
             s = (-s1_y * s02_x + s1_x * s02_y) / (-s2_x * s1_y + s1_x * s2_y);
             t = (s2_x * s02_y - s2_y * s02_x) / (-s2_x * s1_y + s1_x * s2_y);
 
-            if (s >= -prec && s <= 1.0 + prec && t >= -prec && t <= 1.0 + prec)
+            double sPrec = prec / Math.Sqrt(s2_x * s2_x + s2_y * s2_y);
+            double tPrec = prec / Math.Sqrt(s1_x * s1_x + s1_y * s1_y);
+            if (s >= -sPrec && s <= 1.0 + sPrec && t >= -tPrec && t <= 1.0 + tPrec)
             {
                 // Collision detected
                 pOut.x = p0.x + (t * s1_x);
@@ -738,15 +740,17 @@ namespace BCUtils
                 return false;
             }
 
-            // This exact-equality tangent branch returns true but adds no points, so callers
-            // iterate an empty list.
             if (d2 == (r1 + r2) * (r1 + r2))
             {
                 // One point found            
-                Vector3 tP = (pC1 - pC2) * (r1 / (r1 + r2)) + pC1;
+                Vector3 tP = p * (r1 / (r1 + r2)) + pC1;
                 PointD tangP1 = new PointD(tP.X, tP.Y);
                 PointD tangP2 = new PointD(9.99999990e7, 9.99999990e7);
 
+                if (!isPointOnArc(tangP1, c1, sAng1, eAng1) || !isPointOnArc(tangP1, c2, sAng2, eAng2))
+                    return false;
+                iPt.Add(new Point3d(tangP1.X, tangP1.Y, 0.0));
+                t.Add(Math.Atan2(tangP1.Y - c1.y, tangP1.X - c1.x) * 180.0 / Math.PI);
                 return true;
             }
 
@@ -872,8 +876,8 @@ namespace BCUtils
         }
 
         /// <summary>
-        /// Intersections of an arc against a Line or Arc. The tVal of each hit is a polar angle in
-        /// degrees about this arc's centre. Circle entities get no hits here.
+        /// Intersections of an arc against a Line, Arc or Circle. The tVal of each hit is a polar
+        /// angle in degrees about this arc's centre.
         /// </summary>
         protected bool checkArcIntersection(Arc arc, Entity en, out List<EntitySegment> sgmArr)
         {
@@ -902,9 +906,9 @@ namespace BCUtils
                     }
                 }
             }
-            else if (en.GetType() == typeof(Arc))
+            else if (en.GetType() == typeof(Arc) || en.GetType() == typeof(Circle))
             {
-                Arc arc2 = (Arc)en;
+                Arc arc2 = (en.GetType() == typeof(Circle)) ? new Arc(((Circle)en).center, ((Circle)en).radius, 0.0, 360.0) : (Arc)en;
                 List<double> tArr = new List<double>();
                 List<Point3d> ipArr = new List<Point3d>();
 
@@ -1418,7 +1422,7 @@ namespace BCUtils
                                                     if (!iseg.Any(sgp => (sgp.idx == iSeg.idx && sgp.tVal == iSeg.tVal)))
                                                         iseg.Add(iSeg);
                                                 }
-                                                polyId = pline.ObjectId;
+                                                polyId = curEnt.ObjectId;
                                             }
                                         }
                                     }
@@ -1559,7 +1563,10 @@ namespace BCUtils
                     // Topology-clean mode stops once the pieces are written, so no polygons are
                     // traced.
                     if (isPolygonTopoClean)
+                    {
+                        ProgressBar.Hide();
                         return;
+                    }
                 }
 
                 List<Entity>[,] grid;
@@ -1692,7 +1699,7 @@ namespace BCUtils
                                                     {
                                                         // On the second attempt the start piece is walked
                                                         // reversed.
-                                                        verts = verts.Reverse<Vertex2d>().ToList();
+                                                        ReversePolyVertices(ref verts);
                                                         visitedDir.Add(new PolyDir() { ObjectId = poly1.ObjectId, IsReversed = true });
                                                     }
                                                     else
@@ -1833,7 +1840,9 @@ namespace BCUtils
                                                             List<Vertex2d> addArr = new List<Vertex2d>();
                                                             if (rPoly.isReversed)
                                                             {
-                                                                addArr.AddRange(rPoly.polyline.vertices.ToList().Reverse<Vertex2d>());
+                                                                List<Vertex2d> revList = rPoly.polyline.vertices.ToList();
+                                                                ReversePolyVertices(ref revList);
+                                                                addArr.AddRange(revList);
                                                             }
                                                             else
                                                             {
@@ -2322,12 +2331,12 @@ namespace BCUtils
 
         /// <summary>
         /// Reverses vertex order and moves each bulge onto the vertex that now starts that segment,
-        /// flipping its sign. The last vertex gets 0. Vertex2d must be a reference type for these
-        /// writes to change the list entries.
+        /// flipping its sign. The last vertex gets 0. The list gets copies of the vertices, so the
+        /// piece they came from keeps its bulges.
         /// </summary>
         protected void ReversePolyVertices(ref List<Vertex2d> vert)
         {
-            vert = vert.ToList().Reverse<Vertex2d>().ToList();
+            vert = vert.Select(v => new Vertex2d(v.x, v.y, v.bulge)).Reverse().ToList();
             for (int i = 0; i < vert.Count - 1; i++)
             {
                 vert[i].bulge = -vert[i + 1].bulge;
@@ -2866,6 +2875,7 @@ namespace BCUtils
                             }
                             doc.Database.AppendEntity(lbArr);
                         }
+                        ProgressBar.Hide2();
                         return;
                     }
 
@@ -3141,6 +3151,7 @@ namespace BCUtils
                                                                     // appear here after the splitting above. Any other
                                                                     // type aborts the whole search.
                                                                     ed.WriteMessage("Error: Segment not line/arc/circle/polyline!");
+                                                                    ProgressBar.Hide2();
                                                                     return;
                                                                 }
 
@@ -3344,7 +3355,7 @@ namespace BCUtils
                                                         // The first vertex is appended again after the
                                                         // inside test so the stored loop is closed
                                                         // explicitly.
-                                                        verts.Add(verts[0]);
+                                                        verts.Add(new Vertex2d(verts[0].x, verts[0].y, 0.0));
                                                     }
                                                     else
                                                     {
@@ -3424,7 +3435,7 @@ namespace BCUtils
                                                             {
                                                                 outPts.RemoveAt(0);
                                                                 outPts.Insert(0, verts);
-                                                                for (int ec = 1; ec < outPts.Count; ec++)
+                                                                for (int ec = outPts.Count - 1; ec >= 1; ec--)
                                                                 {
                                                                     if (GetPolygonPlacement(outPts[ec], verts) != PolygonPlacement.Inside)
                                                                     {

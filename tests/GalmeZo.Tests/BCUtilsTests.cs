@@ -92,12 +92,14 @@ namespace GalmeZo.Tests
         {
             Database db = NewDrawing().Database;
             DrawSquareWithTouchingLines(db);
+            db.AppendEntity(new Polyline3D(new List<Point3d> { P(20, 0), P(30, 0) }));
+            db.AppendEntity(new Line(P(25, 0), P(25, 5)));
 
             Assert.True(CommandManager.Execute("POLYGONTOPOCLEAN"));
 
-            Assert.Equal(new[] { "(0,0) (5,0)", "(5,0) (10,0) (10,5)", "(10,5) (10,10) (5,10)", "(5,10) (0,10) (0,0)", "(10,5) (15,5)", "(5,0) (5,10)" },
-                Shapes(db, "clean"));
-            Assert.Equal(6, db.ModelSpace.Count);
+            Assert.Equal(new[] { "(0,0) (5,0)", "(5,0) (10,0) (10,5)", "(10,5) (10,10) (5,10)", "(5,10) (0,10) (0,0)", "(10,5) (15,5)", "(5,0) (5,10)",
+                "(20,0) (25,0)", "(25,0) (30,0)", "(25,0) (25,5)" }, Shapes(db, "clean"));
+            Assert.Equal(9, db.ModelSpace.Count);
         }
 
         [Fact]
@@ -110,6 +112,19 @@ namespace GalmeZo.Tests
 
             Assert.Equal(new[] { "(5,0) (0,0) (0,10) (5,10)", "(10,5) (10,0) (5,0) (5,10) (10,10)" }, Shapes(db, "polygon"));
             Assert.True(db.ModelSpace.All(e => e.Layer == "polygon" || e.ObjectId <= 3));
+
+            // A room whose left wall is an arc drawn downwards, so the trace walks it backwards.
+            db = NewDrawing().Database;
+            db.AppendEntity(new Line(P(0, 0), P(10, 0)));
+            db.AppendEntity(new Line(P(10, 0), P(10, 10)));
+            db.AppendEntity(new Line(P(10, 10), P(0, 10)));
+            db.AppendEntity(new Polyline(new List<Vertex2d> { new Vertex2d(0, 10, 0.5), new Vertex2d(0, 0, 0) }, false));
+
+            RunAsCadProgram(Module1.ConvToPolygon);
+
+            Polyline room = db.ModelSpace.OfType<Polyline>().Single(e => e.Layer == "polygon");
+            Assert.Equal("(10,0) (0,0) (0,10) (10,10)", Shape(room.vertices));
+            Assert.Equal(new[] { 0, -0.5, 0, 0 }, room.vertices.Select(v => v.bulge));
         }
 
         [Fact]
@@ -140,12 +155,32 @@ namespace GalmeZo.Tests
             db.AppendEntity(new Polyline3D(new List<Point3d> { P(10, 0), P(20, 0), P(20, 10) }));
             db.AppendEntity(new Arc(P(20, 5), 5, 90, 180));
             db.AppendEntity(new Circle(P(50, 50), 2));
+            db.AppendEntity(new Circle(P(100, 0), 5));
+            db.AppendEntity(new Circle(P(106, 0), 5));
 
             Assert.Equal("(10,10) (10,5) (0,5) (0,10) (10,10)", Shape(LoopsAround(db, 5, 7, 100).Single()));
             List<Vertex2d> withArc = LoopsAround(db, 17, 2, 100).Single();
             Assert.Equal("(20,0) (10,0) (10,5) (15,5) (20,10) (20,0)", Shape(withArc));
             Assert.Equal(-Math.Tan(Math.PI / 8), withArc[3].bulge, 6);
             Assert.Equal("(52,50) (48,50) (52,50)", Shape(LoopsAround(db, 50, 50, 100).Single()));
+            // Crossing circles split each other; the loop's closing vertex starts no arc.
+            List<Vertex2d> crescent = LoopsAround(db, 97, 0, 100).Single();
+            Assert.Equal("(103,-4) (103,4) (103,-4)", Shape(crescent));
+            Assert.Equal(new[] { -2, 0.5, 0 }, crescent.Select(v => Math.Round(v.bulge, 6)));
+        }
+
+        [Fact]
+        public void PolygonAroundPointKeepsOnlyTheHolesOfTheTightestLoop()
+        {
+            Database db = NewDrawing().Database;
+            db.AppendEntity(Pline(true, 0, 0, 100, 0, 100, 100, 0, 100));
+            db.AppendEntity(Pline(true, 60, 10, 70, 10, 70, 20, 60, 20));
+            db.AppendEntity(Pline(true, 80, 10, 90, 10, 90, 20, 80, 20));
+            db.AppendEntity(Pline(true, 20, 20, 50, 20, 50, 50, 20, 50));
+            db.AppendEntity(Pline(true, 30, 30, 35, 30, 35, 35, 30, 35));
+
+            Assert.Equal(new[] { "(50,20) (20,20) (20,50) (50,50) (50,20)", "(35,30) (30,30) (30,35) (35,35) (35,30)" },
+                LoopsAround(db, 25, 25, 100).Select(l => Shape(l)));
         }
 
         [Fact]
