@@ -30,6 +30,7 @@ namespace ImageScrollControl
         private Rectangle rect1;
         public MemoryStream bms;
         public byte[] bigbyte;
+        private GCHandle pinnedArray;
 
         private bool imageLoaded;
         private int m_x, m_y;
@@ -42,6 +43,11 @@ namespace ImageScrollControl
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (pinnedArray.IsAllocated)
+            {
+                tbmp.Dispose();
+                pinnedArray.Free();
             }
             base.Dispose(disposing);
         }
@@ -72,7 +78,7 @@ namespace ImageScrollControl
             this.RectangleToScreen(this.ClientRectangle);
             X = this.ClientSize.Width;
             // Reserves 31 px below the grid for the name label and its frame.
-            Y = this.ClientSize.Height - 31 - titleHeight;
+            Y = Math.Max(this.ClientSize.Height - 31 - titleHeight, 1);
 
             this.sbar.Location = new Point(X - 15, 0);
             sbar.Size = new Size(15, Y);
@@ -92,6 +98,7 @@ namespace ImageScrollControl
                 Graphics g = Graphics.FromImage(bufferpic);
                 g.Clear(System.Drawing.Color.White);
                 g.Dispose();
+                picbox.Image = bufferpic;
             }
         
             this.Invalidate();
@@ -205,7 +212,10 @@ namespace ImageScrollControl
                 Graphics g = Graphics.FromImage(bufferpic);
                 // Cells are 70 px; shifting by pos % 70 keeps the 68 px outline on the scrolled
                 // grid.
-                g.DrawRectangle(new Pen(Color.Black, 3), new Rectangle((int)m_x * 70, (int)m_y * 70 - pos % 70, 68, 68));
+                using (Pen pen = new Pen(Color.Black, 3))
+                {
+                    g.DrawRectangle(pen, new Rectangle((int)m_x * 70, (int)m_y * 70 - pos % 70, 68, 68));
+                }
                 g.Dispose();
                 cellChanged = false;
             }
@@ -232,10 +242,17 @@ namespace ImageScrollControl
             if (imgwid * 3 % 4 == 0) stride = 3 * imgwid;
             else stride = imgwid * 3 + 4 - (imgwid * 3) % 4;
 
+            // The previous image's bitmap, stream and pin are released before the new ones are made.
+            if (pinnedArray.IsAllocated)
+            {
+                tbmp.Dispose();
+                bms.Dispose();
+                pinnedArray.Free();
+            }
             bigbyte =  new byte[stride * imghei];
             // Pinned so tbmp can use bigbyte as its pixel memory. Drawing into tbmp fills the same
             // bytes that bms reads.
-            GCHandle pinnedArray = GCHandle.Alloc(bigbyte, GCHandleType.Pinned);
+            pinnedArray = GCHandle.Alloc(bigbyte, GCHandleType.Pinned);
             IntPtr pointer = Marshal.UnsafeAddrOfPinnedArrayElement(bigbyte, 0);
             tbmp = new Bitmap(imgwid, imghei, stride, PixelFormat.Format24bppRgb, pointer);
             bms = new System.IO.MemoryStream(bigbyte);
@@ -251,8 +268,9 @@ namespace ImageScrollControl
 
             // Set before bufferpic is rebuilt; the scroll range is clamped at 0 for images shorter
             // than the view.
-            sbar.Value = 0; sbar.Maximum = Math.Max(imghei - Y + 8, 0);
+            sbar.Value = 0; pos = 0; sbar.Maximum = Math.Max(imghei - Y + 8, 0);
 
+            bufferpic.Dispose();
             bufferpic = new Bitmap(imgwid, Y, PixelFormat.Format24bppRgb);
             g = Graphics.FromImage(bufferpic);
             g.Clear(Color.White);
@@ -278,8 +296,9 @@ namespace ImageScrollControl
         void picbox_MouseMove(object sender, MouseEventArgs e)
         {
             // Adding pos % 70 lines the cursor up with the scrolled rows. With pos = 100 and e.Y =
-            // 50, im = 80, so the cursor is in row 1.
-            int my = e.X, im = e.Y + pos % 70;
+            // 50, im = 80, so the cursor is in row 1. The picture box stretches the image to its
+            // width, so the column is taken in image pixels.
+            int my = e.X * imgwid / picbox.Width, im = e.Y + pos % 70;
             if (e.Y >= imghei) return;
 
             int x = my / 70, y = im / 70;

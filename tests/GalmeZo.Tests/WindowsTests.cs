@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -40,7 +41,7 @@ namespace GalmeZo.Tests
 
         private static void Raise(Control control, string handler, EventArgs args)
         {
-            typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { args });
+            control.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { args });
         }
 
         [Fact]
@@ -54,10 +55,21 @@ namespace GalmeZo.Tests
             RunSta(() =>
             {
                 UserControl1 gallery = new UserControl1();
+                // A taller picture scrolled down first: the next picture starts at its top, and the
+                // first one's pixel stream is released.
+                using (Bitmap tall = new Bitmap(350, 700))
+                {
+                    gallery.SetImage(tall.GetHbitmap());
+                }
+                VScrollBar sbar = gallery.Controls.OfType<VScrollBar>().Single();
+                sbar.Value = 100;
+                Raise(sbar, "OnScroll", new ScrollEventArgs(ScrollEventType.ThumbPosition, 100));
+                MemoryStream tallPixels = gallery.bms;
                 using (Bitmap picture = new Bitmap(350, 140))
                 {
                     gallery.SetImage(picture.GetHbitmap());
                 }
+                Assert.False(tallPixels.CanRead);
                 Control picbox = gallery.Controls.OfType<PictureBox>().Single();
                 Label label = gallery.Controls.OfType<Label>().Single();
 
@@ -68,6 +80,18 @@ namespace GalmeZo.Tests
                 Raise(picbox, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 150, 80, 0));
                 Assert.Equal("Name:  C", label.Text);
                 Raise(picbox, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 150, 80, 0));
+
+                // Stretched to twice its width, the picture's cells are twice as wide on screen;
+                // shrunk to no height, the gallery still paints.
+                gallery.Width += 350;
+                Raise(picbox, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 200, 10, 0));
+                Assert.Equal("Name:  G", label.Text);
+                gallery.Height = 20;
+                using (Bitmap screen = new Bitmap(400, 40))
+                using (Graphics g = Graphics.FromImage(screen))
+                {
+                    Raise(gallery, "OnPaint", new PaintEventArgs(g, new Rectangle(0, 0, 400, 40)));
+                }
             });
 
             Assert.Equal(new[] { "INSERT", "C" }, doc.Input);
