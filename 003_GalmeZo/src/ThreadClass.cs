@@ -14,7 +14,7 @@ internal class ThreadClass
 
     /// <summary>
     /// Marks the command active and waits while g_NetCommandStatus is 98. It then calls method with
-    /// no arguments and sets the status to 99.
+    /// no arguments and sets the status to 99, also when the method throws.
     /// </summary>
     public void DoExecute()
     {
@@ -22,8 +22,14 @@ internal class ThreadClass
         while (Module1.g_NetCommandStatus == 98)
         {
         }
-        method.Invoke(instance, null);
-        Module1.g_NetCommandStatus = 99;
-        Module1.SetNetCommandActive(false);
+        try
+        {
+            method.Invoke(instance, null);
+        }
+        finally
+        {
+            Module1.g_NetCommandStatus = 99;
+            Module1.SetNetCommandActive(false);
+        }
     }
 }

@@ -108,8 +108,6 @@ namespace GalmeZo.Runtime
             {
                 Exception error = e.InnerException is TargetInvocationException ? e.InnerException.InnerException : e.InnerException;
                 Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\n" + error.Message);
-                Module1.SetNetCommandActive(false);
-                Module1.g_NetCommandStatus = 99;
             }
         }
     }
