@@ -1372,6 +1372,8 @@ namespace BCUtils
                                     else
                                     {
                                         pline = (Polyline)curEnt;
+                                        if (pline.closed)
+                                            pline.AddVertex(new Vertex2d(pline.vertices[0].x, pline.vertices[0].y, 0));
                                     }
 
                                     polyId = curEnt.ObjectId;

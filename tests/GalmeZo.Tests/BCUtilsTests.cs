@@ -94,12 +94,13 @@ namespace GalmeZo.Tests
             DrawSquareWithTouchingLines(db);
             db.AppendEntity(new Polyline3D(new List<Point3d> { P(20, 0), P(30, 0) }));
             db.AppendEntity(new Line(P(25, 0), P(25, 5)));
+            db.AppendEntity(Pline(true, 40, 0, 50, 0, 50, 10));
 
             Assert.True(CommandManager.Execute("POLYGONTOPOCLEAN"));
 
             Assert.Equal(new[] { "(0,0) (5,0)", "(5,0) (10,0) (10,5)", "(10,5) (10,10) (5,10)", "(5,10) (0,10) (0,0)", "(10,5) (15,5)", "(5,0) (5,10)",
-                "(20,0) (25,0)", "(25,0) (30,0)", "(25,0) (25,5)" }, Shapes(db, "clean"));
-            Assert.Equal(9, db.ModelSpace.Count);
+                "(20,0) (25,0)", "(25,0) (30,0)", "(25,0) (25,5)", "(40,0) (50,0) (50,10) (40,0)" }, Shapes(db, "clean"));
+            Assert.Equal(10, db.ModelSpace.Count);
         }
 
         [Fact]
