@@ -185,7 +185,6 @@ namespace GalmeZo.DatabaseServices
             double radians = blockRef.rotation * Math.PI / 180.0;
             double cos = Math.Cos(radians), sin = Math.Sin(radians);
             double sx = blockRef.scaleX, sy = blockRef.scaleY;
-            double degrees = blockRef.rotation;
             Point3d basePt = block.BasePoint, insPt = blockRef.insertPoint;
             Func<double, double, double[]> place = (x, y) =>
             {
@@ -200,8 +199,8 @@ namespace GalmeZo.DatabaseServices
                 {
                     Arc arc = (Arc)e;
                     arc.radius *= Math.Abs(sx);
-                    arc.startAngle += degrees;
-                    arc.endAngle += degrees;
+                    arc.startAngle += blockRef.rotation;
+                    arc.endAngle += blockRef.rotation;
                 }
                 else if (e is Circle)
                 {
