@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Security;
-using b;
+using CrtImplementationDetails;
 using GalmeZo.Runtime;
 
 /// <summary>
@@ -59,7 +59,7 @@ internal unsafe partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void ail(std.bf* list);
+	internal unsafe static extern void ail(std.ObjectList* list);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
@@ -83,7 +83,7 @@ internal unsafe partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void aqb(std.bn* allocator, BcDbPatternDefLine* line, BcDbPatternDefLine* source);
+	internal unsafe static extern void aqb(std.PatternLineAllocator* allocator, BcDbPatternDefLine* line, BcDbPatternDefLine* source);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]

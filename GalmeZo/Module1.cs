@@ -6,7 +6,7 @@ using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
-using b;
+using CrtImplementationDetails;
 
 internal unsafe partial class Module1
 {
@@ -107,15 +107,15 @@ internal unsafe partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern ATL.av* StringConstruct(ATL.av* text);
+	internal unsafe static extern ATL.CStringT* StringConstruct(ATL.CStringT* text);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern ATL.av* StringConstruct(ATL.av* text, char* value);
+	internal unsafe static extern ATL.CStringT* StringConstruct(ATL.CStringT* text, char* value);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void StringDestruct(ATL.av* text);
+	internal unsafe static extern void StringDestruct(ATL.CStringT* text);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
@@ -430,7 +430,7 @@ internal unsafe partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern char* StringGetBuffer(ATL.ay* text);
+	internal unsafe static extern char* StringGetBuffer(ATL.CSimpleStringT* text);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
@@ -538,7 +538,7 @@ internal unsafe partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern ATL.av* FileFindGetFilePath(CFileFind* finder, ATL.av* result);
+	internal unsafe static extern ATL.CStringT* FileFindGetFilePath(CFileFind* finder, ATL.CStringT* result);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
@@ -658,7 +658,7 @@ internal unsafe partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void ExplodeBlockRef(BcDbBlockRef* blockRef, std.bf* result);
+	internal unsafe static extern void ExplodeBlockRef(BcDbBlockRef* blockRef, std.ObjectList* result);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
@@ -868,15 +868,15 @@ internal unsafe partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern ATL.av* StringAssign(ATL.av* text, char* value);
+	internal unsafe static extern ATL.CStringT* StringAssign(ATL.CStringT* text, char* value);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern int StringLoad(ATL.av* text, uint resourceId);
+	internal unsafe static extern int StringLoad(ATL.CStringT* text, uint resourceId);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern int StringGetLength(ATL.ay* text);
+	internal unsafe static extern int StringGetLength(ATL.CSimpleStringT* text);
 
 	/// <summary>
 	/// The native result is read as a single byte.
@@ -884,7 +884,7 @@ internal unsafe partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static extern bool StringIsEmpty(ATL.ay* text);
+	internal unsafe static extern bool StringIsEmpty(ATL.CSimpleStringT* text);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
@@ -1089,7 +1089,7 @@ internal unsafe partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Microsoft.VisualC.MFC.CWinFormsEventsHelper ProgressEventsHelper(be* holder)
+	internal unsafe static Microsoft.VisualC.MFC.CWinFormsEventsHelper ProgressEventsHelper(EventsHelperHandle* holder)
 	{
 		// The first 8 bytes of holder hold a GCHandle value. The cast throws InvalidCastException
 		// if its target is not a CWinFormsEventsHelper, and null comes back if the target is null.
@@ -1099,7 +1099,7 @@ internal unsafe partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Microsoft.VisualC.MFC.CWinFormsEventsHelper ProgressEventsHelperTarget(be* holder)
+	internal unsafe static Microsoft.VisualC.MFC.CWinFormsEventsHelper ProgressEventsHelperTarget(EventsHelperHandle* holder)
 	{
 		// This is the same lookup as ProgressEventsHelper, with the same rules.
 		IntPtr handle = new IntPtr(*(long*)holder);
@@ -1107,7 +1107,7 @@ internal unsafe partial class Module1
 		return (Microsoft.VisualC.MFC.CWinFormsEventsHelper)gcHandle.Target;
 	}
 
-	internal unsafe static void ObjectListDestruct(std.bf* list)
+	internal unsafe static void ObjectListDestruct(std.ObjectList* list)
 	{
 		ail(list);
 	}
@@ -1116,27 +1116,27 @@ internal unsafe partial class Module1
 	/// count is not passed on; the block is released through its pointer alone. The other
 	/// Deallocate helpers below follow the same rule.
 	/// </summary>
-	internal unsafe static void DeallocateFloats(std.bj* allocator, float* _Ptr, ulong count)
+	internal unsafe static void DeallocateFloats(std.FloatAllocator* allocator, float* _Ptr, ulong count)
 	{
 		delete(_Ptr);
 	}
 
-	internal unsafe static void DeallocatePoints(std.bk* allocator, mmPoint* _Ptr, ulong count)
+	internal unsafe static void DeallocatePoints(std.PointAllocator* allocator, mmPoint* _Ptr, ulong count)
 	{
 		delete(_Ptr);
 	}
 
-	internal unsafe static void DeallocateDoubles(std.bl* allocator, double* _Ptr, ulong count)
+	internal unsafe static void DeallocateDoubles(std.DoubleAllocator* allocator, double* _Ptr, ulong count)
 	{
 		delete(_Ptr);
 	}
 
-	internal unsafe static void DeallocatePatternLines(std.bn* allocator, BcDbPatternDefLine* _Ptr, ulong count)
+	internal unsafe static void DeallocatePatternLines(std.PatternLineAllocator* allocator, BcDbPatternDefLine* _Ptr, ulong count)
 	{
 		delete(_Ptr);
 	}
 
-	internal unsafe static void DeallocateBoundaries(std.bo* allocator, BcDbBoundary* _Ptr, ulong count)
+	internal unsafe static void DeallocateBoundaries(std.BoundaryAllocator* allocator, BcDbBoundary* _Ptr, ulong count)
 	{
 		delete(_Ptr);
 	}
@@ -1146,7 +1146,7 @@ internal unsafe partial class Module1
 		ajq((std.tr1.bv*)holder);
 	}
 
-	internal unsafe static void DeallocateEdges(std.bu* allocator, BcDbEdge* _Ptr, ulong count)
+	internal unsafe static void DeallocateEdges(std.EdgeAllocator* allocator, BcDbEdge* _Ptr, ulong count)
 	{
 		delete(_Ptr);
 	}
@@ -1156,7 +1156,7 @@ internal unsafe partial class Module1
 		ajt((std.tr1.bx*)holder);
 	}
 
-	internal unsafe static void ConstructDouble(std.bl* _Alval, double* _Pdest, double* _Src)
+	internal unsafe static void ConstructDouble(std.DoubleAllocator* _Alval, double* _Pdest, double* _Src)
 	{
 		void* place = _Pdest;
 		void* memory = _Pdest;
@@ -1193,12 +1193,12 @@ internal unsafe partial class Module1
 	/// ReleaseSharedEdge, DestroyEdge and EdgeDestruct all make the same ajq call on the
 	/// reinterpreted pointer.
 	/// </summary>
-	internal unsafe static void DestroyEdge(std.bu* _Alval, BcDbEdge* _Pdest)
+	internal unsafe static void DestroyEdge(std.EdgeAllocator* _Alval, BcDbEdge* _Pdest)
 	{
 		ajq((std.tr1.bv*)_Pdest);
 	}
 
-	internal unsafe static void ConstructEdge(std.bu* _Alval, BcDbEdge* _Pdest, BcDbEdge* _Src)
+	internal unsafe static void ConstructEdge(std.EdgeAllocator* _Alval, BcDbEdge* _Pdest, BcDbEdge* _Src)
 	{
 		void* place = _Pdest;
 		void* memory = _Pdest;
@@ -1234,7 +1234,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Same body and failure handling as ConstructEdge.
 	/// </summary>
-	internal unsafe static void ConstructEdgeCopy(std.bu* _Alval, BcDbEdge* _Pdest, BcDbEdge* _Src)
+	internal unsafe static void ConstructEdgeCopy(std.EdgeAllocator* _Alval, BcDbEdge* _Pdest, BcDbEdge* _Src)
 	{
 		void* place = _Pdest;
 		void* memory = _Pdest;
@@ -1285,7 +1285,7 @@ internal unsafe partial class Module1
 		return 0;
 	}
 
-	internal unsafe static float* FloatAt(std.ba* vector, ulong _Pos)
+	internal unsafe static float* FloatAt(std.FloatVector* vector, ulong _Pos)
 	{
 		// The vector's first field is read as the start of its float data, and _Pos counts
 		// elements, not bytes. For example, _Pos 3 lands 12 bytes past the start. _Pos must be
@@ -1295,7 +1295,7 @@ internal unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static fp* AssemblyArrayHandleConstruct(fp* holder)
+	internal unsafe static AssemblyArrayHandle* AssemblyArrayHandleConstruct(AssemblyArrayHandle* holder)
 	{
 		// A normal GCHandle is allocated with no target yet and stored in the first 8 bytes of the
 		// holder. Each construct needs exactly one AssemblyArrayHandleDestruct; until then the
@@ -1307,7 +1307,7 @@ internal unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void AssemblyArrayHandleDestruct(fp* holder)
+	internal unsafe static void AssemblyArrayHandleDestruct(AssemblyArrayHandle* holder)
 	{
 		IntPtr handle = new IntPtr(*(long*)holder);
 		GCHandle gcHandle = GCHandle.FromIntPtr(handle);
@@ -1319,7 +1319,7 @@ internal unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static fp* AssemblyArrayHandleAssign(fp* holder, Assembly[] t)
+	internal unsafe static AssemblyArrayHandle* AssemblyArrayHandleAssign(AssemblyArrayHandle* holder, Assembly[] t)
 	{
 		IntPtr handle = new IntPtr(*(long*)holder);
 		GCHandle gcHandle = GCHandle.FromIntPtr(handle);
@@ -1330,7 +1330,7 @@ internal unsafe partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Assembly[] AssemblyArrayHandleGet(fp* holder)
+	internal unsafe static Assembly[] AssemblyArrayHandleGet(AssemblyArrayHandle* holder)
 	{
 		IntPtr handle = new IntPtr(*(long*)holder);
 		GCHandle gcHandle = GCHandle.FromIntPtr(handle);
@@ -1340,7 +1340,7 @@ internal unsafe partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Assembly[] AssemblyArrayHandleGetConst(fp* holder)
+	internal unsafe static Assembly[] AssemblyArrayHandleGetConst(AssemblyArrayHandle* holder)
 	{
 		IntPtr handle = new IntPtr(*(long*)holder);
 		GCHandle gcHandle = GCHandle.FromIntPtr(handle);
@@ -1377,7 +1377,7 @@ internal unsafe partial class Module1
 		delete(_Ptr);
 	}
 
-	internal unsafe static void ConstructPatternLine(std.bn* _Alval, BcDbPatternDefLine* _Pdest, BcDbPatternDefLine* _Src)
+	internal unsafe static void ConstructPatternLine(std.PatternLineAllocator* _Alval, BcDbPatternDefLine* _Pdest, BcDbPatternDefLine* _Src)
 	{
 		aqb(_Alval, _Pdest, _Src);
 	}
@@ -1385,7 +1385,7 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Same body and failure handling as ConstructEdge.
 	/// </summary>
-	internal unsafe static void ConstructEdgeFrom(std.bu* _Alval, BcDbEdge* _Pdest, BcDbEdge* _Src)
+	internal unsafe static void ConstructEdgeFrom(std.EdgeAllocator* _Alval, BcDbEdge* _Pdest, BcDbEdge* _Src)
 	{
 		void* place = _Pdest;
 		void* memory = _Pdest;
@@ -1411,7 +1411,7 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal unsafe static void ConstructBoundary(std.bo* _Alval, BcDbBoundary* _Pdest, BcDbBoundary* _Src)
+	internal unsafe static void ConstructBoundary(std.BoundaryAllocator* _Alval, BcDbBoundary* _Pdest, BcDbBoundary* _Src)
 	{
 		void* place = _Pdest;
 		void* memory = _Pdest;
@@ -1665,7 +1665,7 @@ internal unsafe partial class Module1
 	{
 		// The message is assigned before atj runs, so an exception from atj can be reported with
 		// this text through the support block.
-		StringHandleAssign((gj*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		StringHandleAssign((StringHandle*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		atj();
 	}
 
@@ -1675,7 +1675,7 @@ internal unsafe partial class Module1
 	{
 		// The message is assigned before registration, so a failure while adding OnDomainUnload is
 		// reported with this text.
-		StringHandleAssign((gj*)support, "The C++ module failed to load during registration for the unload events.\n");
+		StringHandleAssign((StringHandle*)support, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterModuleUninitializer(OnDomainUnload);
 	}
 
@@ -1758,14 +1758,14 @@ internal unsafe partial class Module1
 	{
 		// The support block begins with a string handle. Construct and destruct only manage that
 		// handle.
-		StringHandleConstruct((gj*)support);
+		StringHandleConstruct((StringHandle*)support);
 		return support;
 	}
 
 	[SecurityCritical]
 	internal unsafe static void LanguageSupportDestruct(LanguageSupport* support)
 	{
-		StringHandleDestruct((gj*)support);
+		StringHandleDestruct((StringHandle*)support);
 	}
 
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
@@ -1780,7 +1780,7 @@ internal unsafe partial class Module1
 			// The generic message is set before anything else can fail. Any stage that later
 			// assigns through the same support block replaces it, so the ModuleLoadException
 			// thrown below names the last stage whose message was set.
-			StringHandleAssign((gj*)support, "The C++ module failed to load.\n");
+			StringHandleAssign((StringHandle*)support, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			// The increment sits in the finally of an empty try, inside a constrained region. A
 			// thread abort cannot split that block, so counted is true exactly when afp was
@@ -1803,7 +1803,7 @@ internal unsafe partial class Module1
 			{
 				Cleanup(support, innerException);
 			}
-			ThrowModuleLoadException(StringHandleGet((gj*)support), innerException);
+			ThrowModuleLoadException(StringHandleGet((StringHandle*)support), innerException);
 		}
 		catch
 		{
@@ -1811,13 +1811,13 @@ internal unsafe partial class Module1
 			{
 				Cleanup(support, null);
 			}
-			ThrowModuleLoadException(StringHandleGet((gj*)support), null);
+			ThrowModuleLoadException(StringHandleGet((StringHandle*)support), null);
 		}
 	}
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static gj* StringHandleConstruct(gj* holder)
+	internal unsafe static StringHandle* StringHandleConstruct(StringHandle* holder)
 	{
 		// This follows the same handle pattern as AssemblyArrayHandleConstruct, holding a string.
 		// LanguageSupportConstruct and LanguageSupportDestruct bracket its lifetime.
@@ -1828,7 +1828,7 @@ internal unsafe partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void StringHandleDestruct(gj* holder)
+	internal unsafe static void StringHandleDestruct(StringHandle* holder)
 	{
 		IntPtr handle = new IntPtr(*(long*)holder);
 		GCHandle gcHandle = GCHandle.FromIntPtr(handle);
@@ -1840,7 +1840,7 @@ internal unsafe partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static gj* StringHandleAssign(gj* holder, string t)
+	internal unsafe static StringHandle* StringHandleAssign(StringHandle* holder, string t)
 	{
 		IntPtr handle = new IntPtr(*(long*)holder);
 		GCHandle gcHandle = GCHandle.FromIntPtr(handle);
@@ -1849,7 +1849,7 @@ internal unsafe partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static string StringHandleGet(gj* holder)
+	internal unsafe static string StringHandleGet(StringHandle* holder)
 	{
 		IntPtr handle = new IntPtr(*(long*)holder);
 		GCHandle gcHandle = GCHandle.FromIntPtr(handle);

@@ -1,8 +1,8 @@
 // The native types that Module1 names: the C++ half of the module (the CAD program's own
 // BcDb* objects, MFC, ATL, the C runtime and the C++ standard library). They cannot exist in
 // managed code here, so each is declared as an empty struct, only so that Module1's native
-// declarations compile; no job reaches them. The namespace b holds the C++/CLI runtime's
-// managed types that Module1's start-up code uses.
+// declarations compile; no job reaches them. The namespace CrtImplementationDetails holds the
+// C++/CLI runtime's managed types that Module1's start-up code uses.
 
 internal struct AFX_MODULE_STATE { }
 internal struct BcDb2DPolyline { }
@@ -67,9 +67,9 @@ internal struct _iobuf { }
 internal struct _s__ThrowInfo { }
 internal struct bcDimStyleStruct { }
 internal struct bcLinetype { }
-internal struct be { }
-internal struct fp { }
-internal struct gj { }
+internal struct EventsHelperHandle { }
+internal struct AssemblyArrayHandle { }
+internal struct StringHandle { }
 internal struct mmPoint { }
 internal struct tagMSG { }
 internal struct tagPOINT { }
@@ -88,17 +88,17 @@ namespace std
 {
 	internal struct _Container_base0 { }
 	internal struct az { }
-	internal struct ba { }
+	internal struct FloatVector { }
 	internal struct bc { }
 	internal struct bd { }
-	internal struct bf { }
-	internal struct bj { }
-	internal struct bk { }
-	internal struct bl { }
-	internal struct bn { }
-	internal struct bo { }
+	internal struct ObjectList { }
+	internal struct FloatAllocator { }
+	internal struct PointAllocator { }
+	internal struct DoubleAllocator { }
+	internal struct PatternLineAllocator { }
+	internal struct BoundaryAllocator { }
 	internal struct bs { }
-	internal struct bu { }
+	internal struct EdgeAllocator { }
 	internal struct exception { }
 	internal struct fy { }
 	internal struct ga { }
@@ -123,8 +123,8 @@ namespace std
 namespace ATL
 {
 	internal struct CAtlBaseModule { }
-	internal struct av { }
-	internal struct ay { }
+	internal struct CStringT { }
+	internal struct CSimpleStringT { }
 }
 
 namespace Microsoft.VisualC.MFC
@@ -134,7 +134,7 @@ namespace Microsoft.VisualC.MFC
 	internal struct CWinFormsEventsHelper { }
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
 	internal static class Progress
 	{
