@@ -14,19 +14,19 @@ internal unsafe partial class Module1
 
 	internal static bool afo;
 
-	internal static bool afn;
+	internal static bool nativeInitialized;
 
 	internal static bool afs;
 
-	internal static int afp;
+	internal static int loadedDomainCount;
 
-	internal static ulong afz;
+	internal static ulong __exit_list_size;
 
-	internal unsafe static delegate*<void>* aga;
+	internal unsafe static delegate*<void>* __onexitbegin_m;
 
-	internal unsafe static delegate*<void>* agb;
+	internal unsafe static delegate*<void>* __onexitend_m;
 
-	internal static ulong tc;
+	internal static ulong segmentTotal;
 
 	internal static int SEGM_COUNT;
 
@@ -75,11 +75,11 @@ internal unsafe partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern BcDbEdge* aku(BcDbEdge* edge, BcDbEdge* source);
+	internal unsafe static extern BcDbEdge* EdgeCopy(BcDbEdge* edge, BcDbEdge* source);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern BcDbBoundary* akp(BcDbBoundary* boundary, BcDbBoundary* source);
+	internal unsafe static extern BcDbBoundary* BoundaryCopy(BcDbBoundary* boundary, BcDbBoundary* source);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
@@ -123,15 +123,15 @@ internal unsafe partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern void aun(object value);
+	internal static extern void StoreLockObject(object value);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern object auo();
+	internal static extern object GetLockObject();
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern void aup();
+	internal static extern void DestroyLock();
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]

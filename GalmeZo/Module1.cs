@@ -59,7 +59,8 @@ internal unsafe partial class Module1
 	internal unsafe static delegate*<void>* __onexitend_app_domain;
 
 	/// <summary>
-	/// Set to 0 only when the lock object is created. aup runs when releases bring it back to 0.
+	/// Set to 0 only when the lock object is created. DestroyLock runs when releases bring it back
+	/// to 0.
 	/// </summary>
 	[FixedAddressValueType]
 	internal static int lockRefCount;
@@ -1211,9 +1212,9 @@ internal unsafe partial class Module1
 				constructed = true;
 				return;
 			}
-			// If aku throws, constructed stays false and the finally block runs the placement
-			// delete. The caller's storage stays allocated either way.
-			aku(_Pdest, _Src);
+			// If EdgeCopy throws, constructed stays false and the finally block runs the
+			// placement delete. The caller's storage stays allocated either way.
+			EdgeCopy(_Pdest, _Src);
 			constructed = true;
 			return;
 		}
@@ -1247,7 +1248,7 @@ internal unsafe partial class Module1
 				constructed = true;
 				return;
 			}
-			aku(_Pdest, _Src);
+			EdgeCopy(_Pdest, _Src);
 			constructed = true;
 			return;
 		}
@@ -1263,9 +1264,9 @@ internal unsafe partial class Module1
 	internal static void InitSegmentTotal()
 	{
 		// The cast to ulong happens before the multiply, so the product is computed in 64 bits.
-		// For example, a SEGM_COUNT of 500 gives tc = 3000. A negative count would convert to a
-		// very large unsigned value first.
-		tc = (ulong)SEGM_COUNT * 6uL;
+		// For example, a SEGM_COUNT of 500 gives segmentTotal = 3000. A negative count would
+		// convert to a very large unsigned value first.
+		segmentTotal = (ulong)SEGM_COUNT * 6uL;
 	}
 
 	internal static int ConvToPolygon()
@@ -1398,7 +1399,7 @@ internal unsafe partial class Module1
 				constructed = true;
 				return;
 			}
-			aku(_Pdest, _Src);
+			EdgeCopy(_Pdest, _Src);
 			constructed = true;
 			return;
 		}
@@ -1424,9 +1425,9 @@ internal unsafe partial class Module1
 				constructed = true;
 				return;
 			}
-			// A null destination is skipped. If akp throws, only the placement delete runs, and
-			// the caller's storage is left as it was.
-			akp(_Pdest, _Src);
+			// A null destination is skipped. If BoundaryCopy throws, only the placement delete
+			// runs, and the caller's storage is left as it was.
+			BoundaryCopy(_Pdest, _Src);
 			constructed = true;
 			return;
 		}
@@ -1619,7 +1620,7 @@ internal unsafe partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsNativeInitialized()
 	{
-		return afn;
+		return nativeInitialized;
 	}
 
 	internal static void ResetInitialized()
@@ -1715,10 +1716,10 @@ internal unsafe partial class Module1
 		// ResetUninitializeStarted rearms this guard.
 		if (isInitialized != 0 && Interlocked.Exchange(ref uninitializeStarted, 1) == 0)
 		{
-			// Every domain runs its app exit callbacks, but only the caller that brings afp to
-			// zero goes on to aua. For example, with afp at 2 the first unload leaves 1 and skips
-			// aua, and the second reaches 0 and calls it.
-			bool lastDomain = Interlocked.Decrement(ref afp) == 0;
+			// Every domain runs its app exit callbacks, but only the caller that brings
+			// loadedDomainCount to zero goes on to aua. For example, with loadedDomainCount at 2
+			// the first unload leaves 1 and skips aua, and the second reaches 0 and calls it.
+			bool lastDomain = Interlocked.Decrement(ref loadedDomainCount) == 0;
 			RunAppExitCallbacks();
 			if (lastDomain)
 			{
@@ -1735,8 +1736,9 @@ internal unsafe partial class Module1
 		try
 		{
 			// These are the same shutdown steps as OnDomainUnload, without the once-only guard.
-			// They undo the afp increment that LanguageSupportInitialize made before the failure.
-			bool lastDomain = Interlocked.Decrement(ref afp) == 0;
+			// They undo the loadedDomainCount increment that LanguageSupportInitialize made before
+			// the failure.
+			bool lastDomain = Interlocked.Decrement(ref loadedDomainCount) == 0;
 			RunAppExitCallbacks();
 			if (lastDomain)
 			{
@@ -1783,14 +1785,15 @@ internal unsafe partial class Module1
 			StringHandleAssign((StringHandle*)support, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			// The increment sits in the finally of an empty try, inside a constrained region. A
-			// thread abort cannot split that block, so counted is true exactly when afp was
-			// raised. Cleanup therefore only ever undoes an increment that really happened.
+			// thread abort cannot split that block, so counted is true exactly when
+			// loadedDomainCount was raised. Cleanup therefore only ever undoes an increment that
+			// really happened.
 			try
 			{
 			}
 			finally
 			{
-				Interlocked.Increment(ref afp);
+				Interlocked.Increment(ref loadedDomainCount);
 				counted = true;
 			}
 			atx(support);
@@ -1877,7 +1880,7 @@ internal unsafe partial class Module1
 	internal unsafe static void SetLockObject(object value)
 	{
 		lockObjectHandle = null;
-		aun(value);
+		StoreLockObject(value);
 	}
 
 	[DebuggerStepThrough]
@@ -1885,7 +1888,7 @@ internal unsafe partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsLockCreated()
 	{
-		int result = ((auo() == null) ? 0 : 1);
+		int result = ((GetLockObject() == null) ? 0 : 1);
 		return (byte)result != 0;
 	}
 
@@ -1895,7 +1898,7 @@ internal unsafe partial class Module1
 	{
 		// The first reference creates the lock object and zeroes the count, so the count starts
 		// from a known value only when the lock is new. For example, two AddLockRef calls give 2,
-		// and the second ReleaseLockRef brings it to 0 and calls aup.
+		// and the second ReleaseLockRef brings it to 0 and calls DestroyLock.
 		bool missing = !IsLockCreated();
 		if (missing)
 		{
@@ -1909,13 +1912,13 @@ internal unsafe partial class Module1
 	[SecurityCritical]
 	internal static void ReleaseLockRef()
 	{
-		// Each call should pair with an earlier AddLockRef. aup runs only on the call that takes
-		// the count to exactly zero.
+		// Each call should pair with an earlier AddLockRef. DestroyLock runs only on the call that
+		// takes the count to exactly zero.
 		lockRefCount--;
 		bool released = lockRefCount == 0;
 		if (released)
 		{
-			aup();
+			DestroyLock();
 		}
 	}
 
@@ -1923,16 +1926,17 @@ internal unsafe partial class Module1
 	[DebuggerStepThrough]
 	internal static void EnterLock()
 	{
-		// auo() is read again on every call. EnterLock and ExitLock must therefore receive the
-		// same object, or Monitor.Exit is asked to release a monitor this thread never entered.
-		Monitor.Enter(auo());
+		// GetLockObject() is read again on every call. EnterLock and ExitLock must therefore
+		// receive the same object, or Monitor.Exit is asked to release a monitor this thread never
+		// entered.
+		Monitor.Enter(GetLockObject());
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal static void ExitLock()
 	{
-		Monitor.Exit(auo());
+		Monitor.Exit(GetLockObject());
 	}
 
 	[DebuggerStepThrough]
@@ -2002,10 +2006,10 @@ internal unsafe partial class Module1
 			// throws OutOfMemoryException rather than returning zero.
 			IntPtr memory = Marshal.AllocHGlobal(256);
 			// The block address is kept only in encoded form and must pass through DecodePointer
-			// before it is used. aga and agb start at the same encoded value.
-			aga = (delegate*<void>*)Module1.EncodePointer(memory.ToPointer());
-			agb = aga;
-			afz = 32uL;
+			// before it is used. __onexitbegin_m and __onexitend_m start at the same encoded value.
+			__onexitbegin_m = (delegate*<void>*)Module1.EncodePointer(memory.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32uL;
 			result = 1;
 		}
 		return result;
