@@ -330,14 +330,14 @@ namespace GalmeZoTools
                             }
                             else if (edgeType == typeof(WW.Cad.Model.Entities.DxfHatch.BoundaryPath.EllipseEdge))
                             {
-                                WW.Cad.Model.Entities.DxfHatch.BoundaryPath.EllipseEdge dllipseedge = (WW.Cad.Model.Entities.DxfHatch.BoundaryPath.EllipseEdge)e;
-                                double radiusX = dllipseedge.MajorAxisEndPoint.GetLength();
-                                double radiusY = dllipseedge.MinorAxisEndPoint.GetLength();
+                                WW.Cad.Model.Entities.DxfHatch.BoundaryPath.EllipseEdge ellipseedge = (WW.Cad.Model.Entities.DxfHatch.BoundaryPath.EllipseEdge)e;
+                                double radiusX = ellipseedge.MajorAxisEndPoint.GetLength();
+                                double radiusY = ellipseedge.MinorAxisEndPoint.GetLength();
                                 // The major axis end point of an ellipse edge is kept in 2D, with
                                 // Z = 0. The radii again come from the lengths of the axis
                                 // vectors.
-                                GalmeZo.Geometry.Point3d majorEndPoint = new GalmeZo.Geometry.Point3d(dllipseedge.MajorAxisEndPoint.X, dllipseedge.MajorAxisEndPoint.Y, 0);
-                                entitiesWrite[j] = new GalmeZo.DatabaseServices.Ellipse(ConvPt(dllipseedge.Center), majorEndPoint, radiusX, radiusY, dllipseedge.StartAngle * 180.0 / System.Math.PI, dllipseedge.EndAngle * 180.0 / System.Math.PI);
+                                GalmeZo.Geometry.Point3d majorEndPoint = new GalmeZo.Geometry.Point3d(ellipseedge.MajorAxisEndPoint.X, ellipseedge.MajorAxisEndPoint.Y, 0);
+                                entitiesWrite[j] = new GalmeZo.DatabaseServices.Ellipse(ConvPt(ellipseedge.Center), majorEndPoint, radiusX, radiusY, ellipseedge.StartAngle * 180.0 / System.Math.PI, ellipseedge.EndAngle * 180.0 / System.Math.PI);
                                 j++;
                             }
                             else if (edgeType == typeof(WW.Cad.Model.Entities.DxfHatch.BoundaryPath.SplineEdge))
@@ -373,14 +373,14 @@ namespace GalmeZoTools
 
                 GalmeZo.Geometry.Point3d elevationPoint = ConvPt(hatch.ElevationPoint);
                 GalmeZo.DatabaseServices.HatchPattern pattern = null;
-                // ishatch is 1 exactly when the hatch has no pattern. In that case pattern stays
+                // isSolid is 1 exactly when the hatch has no pattern. In that case pattern stays
                 // null and no pattern lines are built.
-                sbyte ishatch = 0;
+                sbyte isSolid = 0;
                 if(hatch.Pattern == null)
                 {
-                    ishatch = 1;
+                    isSolid = 1;
                 }
-                if(ishatch == 0)
+                if(isSolid == 0)
                 {
                     GalmeZo.DatabaseServices.PatternDefLine[] patLinesWrite = new GalmeZo.DatabaseServices.PatternDefLine[hatch.Pattern.Lines.Count];
                     // i is reused here, so it must be reset before indexing the pattern lines.
@@ -402,7 +402,7 @@ namespace GalmeZoTools
 
                 }
 
-                GalmeZo.DatabaseServices.Hatch hatchWrite = new Hatch( elevationPoint, boundariesWrite, pattern, ishatch, 0 );
+                GalmeZo.DatabaseServices.Hatch hatchWrite = new Hatch( elevationPoint, boundariesWrite, pattern, isSolid, 0 );
                 entityToRead = hatchWrite;
 
             }

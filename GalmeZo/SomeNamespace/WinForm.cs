@@ -18,23 +18,24 @@ namespace SomeNamespace
         private System.ComponentModel.Container components = null;
 
         /// <summary>
-        /// If InitializeComponent throws part way, flag stays false and the form is disposed before
-        /// the exception leaves the constructor, so partly created controls are not left behind.
+        /// If InitializeComponent throws part way, initialized stays false and the form is disposed
+        /// before the exception leaves the constructor, so partly created controls are not left
+        /// behind.
         /// </summary>
         public WinForm()
         {
             //
             // Required for Windows Form Designer support
             //
-            bool flag = false;
+            bool initialized = false;
             try
             {
                 InitializeComponent();
-                flag = true;
+                initialized = true;
             }
             finally
             {
-                if (!flag)
+                if (!initialized)
                 {
                     base.Dispose(true);
                 }
