@@ -1624,8 +1624,8 @@ namespace BCUtils
 
                     double lw = lrc.x2 - lrc.x1;
                     double lh = lrc.y2 - lrc.y1;
-                    double lmaxw = lw / (double)gridSize;
-                    double lmaxh = lh / (double)gridSize;
+                    double lmaxw = lw / gridSize;
+                    double lmaxh = lh / gridSize;
 
                     lmaxw += 0.0000000001;
                     lmaxh += 0.0000000001;
@@ -2049,8 +2049,8 @@ namespace BCUtils
 
             double angleOffset = Math.PI / 2.0 - ang + Math.Atan2((p2.y - p1.y), (p2.x - p1.x));
 
-            center.x = (double)p1.x + (hypAngLen) * Math.Cos(angleOffset);
-            center.y = (double)p1.y + (hypAngLen) * Math.Sin(angleOffset);
+            center.x = p1.x + (hypAngLen) * Math.Cos(angleOffset);
+            center.y = p1.y + (hypAngLen) * Math.Sin(angleOffset);
 
             radius = Math.Abs(hypAngLen);
 
@@ -2289,8 +2289,8 @@ namespace BCUtils
                 BulgeToArc(p1.bulge, p1, p2, ref center, ref r, ref sAng, ref eAng);
                 Arc arc1 = new Arc();
                 arc1.center = this.VxToPoint3d(center);
-                arc1.startAngle = (double)sAng;
-                arc1.endAngle = (double)eAng;
+                arc1.startAngle = sAng;
+                arc1.endAngle = eAng;
                 arc1.radius = r;
                 arc = arc1;
             }
@@ -2312,12 +2312,12 @@ namespace BCUtils
                 Vertex2d center = new Vertex2d();
                 double sAng = 0.0;
                 double eAng = 0.0;
-                double r = new double();
+                double r = 0.0;
                 BulgeToArc(p1.bulge, p1, p2, ref center, ref r, ref sAng, ref eAng);
                 Arc arc1 = new Arc();
                 arc1.center = this.VxToPoint3d(center);
-                arc1.startAngle = (double)sAng;
-                arc1.endAngle = (double)eAng;
+                arc1.startAngle = sAng;
+                arc1.endAngle = eAng;
                 arc1.radius = r;
                 arc = arc1;
             }
@@ -2933,8 +2933,8 @@ namespace BCUtils
 
                     double lw = lrc.x2 - lrc.x1;
                     double lh = lrc.y2 - lrc.y1;
-                    double lmaxw = lw / (double)gridSize;
-                    double lmaxh = lh / (double)gridSize;
+                    double lmaxw = lw / gridSize;
+                    double lmaxh = lh / gridSize;
 
                     // The tiny epsilon keeps the entity at the far edge (x1 equal to the maximum)
                     // from getting an index of gridSize, which would fall outside the grid.

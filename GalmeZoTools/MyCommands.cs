@@ -37,7 +37,7 @@ namespace GalmeZoTools {
 			FileDialog.RestoreDirectory = false;
 			try {
 				if (FileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-					string sFileName = FileDialog.FileName.ToString();
+					string sFileName = FileDialog.FileName;
 					// Load the Script file
 					System.String[] lines = System.IO.File.ReadAllLines(sFileName);
 					GalmeZo.ApplicationServices.Document CurDoc = GalmeZo.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
@@ -156,8 +156,7 @@ namespace GalmeZoTools {
 				// double cast keeps the division from truncating to 0.
 				GalmeZo.ApplicationServices.ProgressBar.SetPos((int)(i1 / (double)(model.Blocks.Count + model.Entities.Count) * 100));
 				i1++;
-				Block block;
-				block = new GalmeZo.DatabaseServices.Block(blockDWG.Name, new Point3d(blockDWG.BasePoint.X, blockDWG.BasePoint.Y, blockDWG.BasePoint.Z));
+				Block block = new GalmeZo.DatabaseServices.Block(blockDWG.Name, new Point3d(blockDWG.BasePoint.X, blockDWG.BasePoint.Y, blockDWG.BasePoint.Z));
 				block.Objects = new System.Collections.Generic.List<Entity>();
 				foreach (var entityDWG in blockDWG.Entities) {
 					var entity = MyReader.ReadEntity(entityDWG);

@@ -175,13 +175,12 @@ namespace ImageScrollControl
 
             long position = 0, k = 0;
             ptr = bitmapdata.Scan0;
-            byte* pt = (byte*)(void*)ptr + 0;
+            byte* pt = (byte*)ptr;
 
             // Row pos begins pos * stride bytes into the stream; the product is taken in long so
             // large images do not overflow int.
-            long a = pos, s = stride; bms.Position = a*s; 
+            bms.Position = (long)pos * stride;
 
-            k = 0;
             for (int counter = 0; counter < imgwid * Math.Min(Y, imghei); counter++)
             {
                 bms.Read(b, 0, 3);
@@ -214,7 +213,7 @@ namespace ImageScrollControl
                 // grid.
                 using (Pen pen = new Pen(Color.Black, 3))
                 {
-                    g.DrawRectangle(pen, new Rectangle((int)m_x * 70, (int)m_y * 70 - pos % 70, 68, 68));
+                    g.DrawRectangle(pen, new Rectangle(m_x * 70, m_y * 70 - pos % 70, 68, 68));
                 }
                 g.Dispose();
                 cellChanged = false;
@@ -236,7 +235,6 @@ namespace ImageScrollControl
 
             imgwid = bbm.Width; imghei = bbm.Height;
 
-            stride = 0;
             // 24bpp rows are padded to a multiple of 4 bytes. With imgwid = 70, the row is 210
             // bytes and the stride is 212.
             if (imgwid * 3 % 4 == 0) stride = 3 * imgwid;
@@ -296,12 +294,12 @@ namespace ImageScrollControl
         void picbox_MouseMove(object sender, MouseEventArgs e)
         {
             // Adding pos % 70 lines the cursor up with the scrolled rows. With pos = 100 and e.Y =
-            // 50, im = 80, so the cursor is in row 1. The picture box stretches the image to its
+            // 50, py = 80, so the cursor is in row 1. The picture box stretches the image to its
             // width, so the column is taken in image pixels.
-            int my = e.X * imgwid / picbox.Width, im = e.Y + pos % 70;
+            int px = e.X * imgwid / picbox.Width, py = e.Y + pos % 70;
             if (e.Y >= imghei) return;
 
-            int x = my / 70, y = im / 70;
+            int x = px / 70, y = py / 70;
 
             if ((x != m_x) || (y != m_y))
             {
@@ -312,9 +310,7 @@ namespace ImageScrollControl
                 // 700, yw = 150 and m_x = 2: r1 = 50, r2 = 10 and nx = 37.
                 int r1 = imghei / 70 * 5;
                 int r2 = yw / 70 * 5;
-                int nx = 0;
-                int rn = r1 - r2;
-                nx = rn + m_x - 5;
+                int nx = r1 - r2 + m_x - 5;
 
                 blkName = bcDoc.GetBlockName(nx);
                 label.Text = "Name:  " + blkName; 
