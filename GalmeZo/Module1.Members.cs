@@ -59,19 +59,19 @@ internal unsafe partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void ail(std.ObjectList* list);
+	internal unsafe static extern void ObjectListRelease(std.ObjectList* list);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void ajq(std.tr1.bv* holder);
+	internal unsafe static extern void SharedEdgeRelease(std.tr1.bv* holder);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void ajt(std.tr1.bx* holder);
+	internal unsafe static extern void SharedDataRelease(std.tr1.bx* holder);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void akk(std.bs* storage);
+	internal unsafe static extern void StorageRelease(std.bs* storage);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
@@ -83,23 +83,23 @@ internal unsafe partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void aqb(std.PatternLineAllocator* allocator, BcDbPatternDefLine* line, BcDbPatternDefLine* source);
+	internal unsafe static extern void PatternLineCopy(std.PatternLineAllocator* allocator, BcDbPatternDefLine* line, BcDbPatternDefLine* source);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void anj(std.tr1.fu* holder);
+	internal unsafe static extern void SharedObjectRelease(std.tr1.fu* holder);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void ank(std.tr1.fv* holder);
+	internal unsafe static extern void SharedReferenceRelease(std.tr1.fv* holder);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void anl(std.tr1.fw* holder);
+	internal unsafe static extern void SharedHandleRelease(std.tr1.fw* holder);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void anm(std.tr1.fx* holder);
+	internal unsafe static extern void SharedInstanceRelease(std.tr1.fx* holder);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]

@@ -1110,7 +1110,7 @@ internal unsafe partial class Module1
 
 	internal unsafe static void ObjectListDestruct(std.ObjectList* list)
 	{
-		ail(list);
+		ObjectListRelease(list);
 	}
 
 	/// <summary>
@@ -1144,7 +1144,7 @@ internal unsafe partial class Module1
 
 	internal unsafe static void ReleaseSharedEdge(std.tr1.bq* holder)
 	{
-		ajq((std.tr1.bv*)holder);
+		SharedEdgeRelease((std.tr1.bv*)holder);
 	}
 
 	internal unsafe static void DeallocateEdges(std.EdgeAllocator* allocator, BcDbEdge* _Ptr, ulong count)
@@ -1154,7 +1154,7 @@ internal unsafe partial class Module1
 
 	internal unsafe static void ReleaseSharedData(std.tr1.bt* holder)
 	{
-		ajt((std.tr1.bx*)holder);
+		SharedDataRelease((std.tr1.bx*)holder);
 	}
 
 	internal unsafe static void ConstructDouble(std.DoubleAllocator* _Alval, double* _Pdest, double* _Src)
@@ -1187,16 +1187,16 @@ internal unsafe partial class Module1
 
 	internal unsafe static void StorageDestruct(std.bs* storage)
 	{
-		akk(storage);
+		StorageRelease(storage);
 	}
 
 	/// <summary>
-	/// ReleaseSharedEdge, DestroyEdge and EdgeDestruct all make the same ajq call on the
-	/// reinterpreted pointer.
+	/// ReleaseSharedEdge, DestroyEdge and EdgeDestruct all make the same SharedEdgeRelease call on
+	/// the reinterpreted pointer.
 	/// </summary>
 	internal unsafe static void DestroyEdge(std.EdgeAllocator* _Alval, BcDbEdge* _Pdest)
 	{
-		ajq((std.tr1.bv*)_Pdest);
+		SharedEdgeRelease((std.tr1.bv*)_Pdest);
 	}
 
 	internal unsafe static void ConstructEdge(std.EdgeAllocator* _Alval, BcDbEdge* _Pdest, BcDbEdge* _Src)
@@ -1229,7 +1229,7 @@ internal unsafe partial class Module1
 
 	internal unsafe static void EdgeDestruct(BcDbEdge* edge)
 	{
-		ajq((std.tr1.bv*)edge);
+		SharedEdgeRelease((std.tr1.bv*)edge);
 	}
 
 	/// <summary>
@@ -1350,22 +1350,22 @@ internal unsafe partial class Module1
 
 	internal unsafe static void ReleaseSharedObject(std.tr1.fq* holder)
 	{
-		anj((std.tr1.fu*)holder);
+		SharedObjectRelease((std.tr1.fu*)holder);
 	}
 
 	internal unsafe static void ReleaseSharedReference(std.tr1.fr* holder)
 	{
-		ank((std.tr1.fv*)holder);
+		SharedReferenceRelease((std.tr1.fv*)holder);
 	}
 
 	internal unsafe static void ReleaseSharedHandle(std.tr1.fs* holder)
 	{
-		anl((std.tr1.fw*)holder);
+		SharedHandleRelease((std.tr1.fw*)holder);
 	}
 
 	internal unsafe static void ReleaseSharedInstance(std.tr1.ft* holder)
 	{
-		anm((std.tr1.fx*)holder);
+		SharedInstanceRelease((std.tr1.fx*)holder);
 	}
 
 	internal unsafe static void DeallocateEntries(std.fy* allocator, std.bc* _Ptr, ulong count)
@@ -1380,7 +1380,7 @@ internal unsafe partial class Module1
 
 	internal unsafe static void ConstructPatternLine(std.PatternLineAllocator* _Alval, BcDbPatternDefLine* _Pdest, BcDbPatternDefLine* _Src)
 	{
-		aqb(_Alval, _Pdest, _Src);
+		PatternLineCopy(_Alval, _Pdest, _Src);
 	}
 
 	/// <summary>
