@@ -1159,15 +1159,12 @@ internal unsafe partial class Module1
 
 	internal unsafe static void ConstructDouble(std.DoubleAllocator* _Alval, double* _Pdest, double* _Src)
 	{
-		void* place = _Pdest;
-		void* memory = _Pdest;
 		bool constructed = false;
 		try
 		{
 			// A null destination counts as constructed. Nothing is copied and the finally block
 			// has no work.
-			bool isNull = _Pdest == null;
-			if (isNull)
+			if (_Pdest == null)
 			{
 				constructed = true;
 				return;
@@ -1180,7 +1177,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				delete(memory, place);
+				delete(_Pdest, _Pdest);
 			}
 		}
 	}
@@ -1201,13 +1198,10 @@ internal unsafe partial class Module1
 
 	internal unsafe static void ConstructEdge(std.EdgeAllocator* _Alval, BcDbEdge* _Pdest, BcDbEdge* _Src)
 	{
-		void* place = _Pdest;
-		void* memory = _Pdest;
 		bool constructed = false;
 		try
 		{
-			bool isNull = _Pdest == null;
-			if (isNull)
+			if (_Pdest == null)
 			{
 				constructed = true;
 				return;
@@ -1222,7 +1216,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				delete(memory, place);
+				delete(_Pdest, _Pdest);
 			}
 		}
 	}
@@ -1237,13 +1231,10 @@ internal unsafe partial class Module1
 	/// </summary>
 	internal unsafe static void ConstructEdgeCopy(std.EdgeAllocator* _Alval, BcDbEdge* _Pdest, BcDbEdge* _Src)
 	{
-		void* place = _Pdest;
-		void* memory = _Pdest;
 		bool constructed = false;
 		try
 		{
-			bool isNull = _Pdest == null;
-			if (isNull)
+			if (_Pdest == null)
 			{
 				constructed = true;
 				return;
@@ -1256,7 +1247,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				delete(memory, place);
+				delete(_Pdest, _Pdest);
 			}
 		}
 	}
@@ -1388,13 +1379,10 @@ internal unsafe partial class Module1
 	/// </summary>
 	internal unsafe static void ConstructEdgeFrom(std.EdgeAllocator* _Alval, BcDbEdge* _Pdest, BcDbEdge* _Src)
 	{
-		void* place = _Pdest;
-		void* memory = _Pdest;
 		bool constructed = false;
 		try
 		{
-			bool isNull = _Pdest == null;
-			if (isNull)
+			if (_Pdest == null)
 			{
 				constructed = true;
 				return;
@@ -1407,20 +1395,17 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				delete(memory, place);
+				delete(_Pdest, _Pdest);
 			}
 		}
 	}
 
 	internal unsafe static void ConstructBoundary(std.BoundaryAllocator* _Alval, BcDbBoundary* _Pdest, BcDbBoundary* _Src)
 	{
-		void* place = _Pdest;
-		void* memory = _Pdest;
 		bool constructed = false;
 		try
 		{
-			bool isNull = _Pdest == null;
-			if (isNull)
+			if (_Pdest == null)
 			{
 				constructed = true;
 				return;
@@ -1435,7 +1420,7 @@ internal unsafe partial class Module1
 		{
 			if (!constructed)
 			{
-				delete(memory, place);
+				delete(_Pdest, _Pdest);
 			}
 		}
 	}
@@ -1560,18 +1545,15 @@ internal unsafe partial class Module1
 		// uint.MaxValue in a reason field means no reason was recorded. The outcomes are: no
 		// DllMain reason gives true, and a recorded vcclrit reason gives true. Otherwise the
 		// result is true only when the DllMain reason is neither 0 nor 1.
-		int result = ((__native_dllmain_reason == uint.MaxValue) ? 0 : 1);
-		if (result == 0)
+		if (__native_dllmain_reason == uint.MaxValue)
 		{
 			return true;
 		}
-		result = ((__native_vcclrit_reason == uint.MaxValue) ? 0 : 1);
-		if (result != 0)
+		if (__native_vcclrit_reason != uint.MaxValue)
 		{
 			return true;
 		}
-		result = ((__native_dllmain_reason == 1 || __native_dllmain_reason == 0) ? 0 : 1);
-		return (byte)result != 0;
+		return __native_dllmain_reason != 1 && __native_dllmain_reason != 0;
 	}
 
 	internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
@@ -1613,8 +1595,7 @@ internal unsafe partial class Module1
 		// This is true in two cases. Either atf() holds and afl is clear, or atg() holds, afo is
 		// clear and native startup is still __uninitialized. DomainExitCallback clears afl and
 		// afo, so either case can match again after a domain exits.
-		int result = (((atf() && !afl) || (atg() && !afo && __native_startup_state == __enative_startup_state.__uninitialized)) ? 1 : 0);
-		return (byte)result != 0;
+		return (atf() && !afl) || (atg() && !afo && __native_startup_state == __enative_startup_state.__uninitialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1866,8 +1847,7 @@ internal unsafe partial class Module1
 	{
 		// Returns the GCHandle boxed as a ValueType, or null when no handle is stored. Callers
 		// must unbox it to GCHandle.
-		bool hasHandle = lockObjectHandle != null;
-		if (hasHandle)
+		if (lockObjectHandle != null)
 		{
 			IntPtr handle = new IntPtr(lockObjectHandle);
 			return GCHandle.FromIntPtr(handle);
@@ -1888,8 +1868,7 @@ internal unsafe partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsLockCreated()
 	{
-		int result = ((GetLockObject() == null) ? 0 : 1);
-		return (byte)result != 0;
+		return GetLockObject() != null;
 	}
 
 	[SecurityCritical]
@@ -1899,8 +1878,7 @@ internal unsafe partial class Module1
 		// The first reference creates the lock object and zeroes the count, so the count starts
 		// from a known value only when the lock is new. For example, two AddLockRef calls give 2,
 		// and the second ReleaseLockRef brings it to 0 and calls DestroyLock.
-		bool missing = !IsLockCreated();
-		if (missing)
+		if (!IsLockCreated())
 		{
 			SetLockObject(new object());
 			lockRefCount = 0;
@@ -1915,8 +1893,7 @@ internal unsafe partial class Module1
 		// Each call should pair with an earlier AddLockRef. DestroyLock runs only on the call that
 		// takes the count to exactly zero.
 		lockRefCount--;
-		bool released = lockRefCount == 0;
-		if (released)
+		if (lockRefCount == 0)
 		{
 			DestroyLock();
 		}
@@ -1948,8 +1925,7 @@ internal unsafe partial class Module1
 		// TryExitLock only after TryEnterLock returned true, because Monitor.Exit throws
 		// SynchronizationLockException on a thread that does not hold the monitor.
 		bool entered = false;
-		bool created = IsLockCreated();
-		if (created)
+		if (IsLockCreated())
 		{
 			EnterLock();
 			entered = true;
@@ -1963,8 +1939,7 @@ internal unsafe partial class Module1
 	internal static bool TryExitLock()
 	{
 		bool exited = false;
-		bool created = IsLockCreated();
-		if (created)
+		if (IsLockCreated())
 		{
 			ExitLock();
 			exited = true;
@@ -1978,7 +1953,7 @@ internal unsafe partial class Module1
 	internal static bool AcquireLockRef()
 	{
 		// Returns whether the lock exists after the reference is added. _initatexit_m and
-		// _initatexit_app_domain compare this with true before allocating.
+		// _initatexit_app_domain test it before allocating.
 		AddLockRef();
 		return IsLockCreated();
 	}
@@ -1995,11 +1970,9 @@ internal unsafe partial class Module1
 	internal unsafe static int _initatexit_m()
 	{
 		int result = 0;
-		bool expected = true;
 		// Memory is allocated only when the lock exists after the reference is taken. Otherwise
 		// the fields stay untouched and 0 is returned.
-		bool acquired = AcquireLockRef() == expected;
-		if (acquired)
+		if (AcquireLockRef())
 		{
 			// The 256 bytes hold 32 slots of 8 bytes, one 64-bit function pointer each. The slot
 			// count set below must stay at 256 / 8 = 32 if the byte count changes. AllocHGlobal
@@ -2022,9 +1995,7 @@ internal unsafe partial class Module1
 		// This is the same setup as _initatexit_m, applied to the per-domain list. It returns 1
 		// whether or not the lock was acquired; when it was not, the list pointers and size keep
 		// whatever values they held.
-		bool expected = true;
-		bool acquired = AcquireLockRef() == expected;
-		if (acquired)
+		if (AcquireLockRef())
 		{
 			IntPtr memory = Marshal.AllocHGlobal(256);
 			__onexitbegin_app_domain = (delegate*<void>*)Module1.EncodePointer(memory.ToPointer());
